@@ -1214,6 +1214,7 @@ namespace SwingLibrary
 		}
         public void ReportSwingMode()
         {
+            this.SendPacket(">y 6");
       	}
 		public void SetDeviceName(string DeviceName)
 		{
@@ -1421,7 +1422,7 @@ namespace SwingLibrary
         }
         public void ReportBarcodeType()
         {
-            this.SendPacket(">y 6");
+            this.SendPacket(">y 8");
         }
         public void ReportFlashLock()
         {

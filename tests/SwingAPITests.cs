@@ -183,6 +183,22 @@ namespace SwingLibrary.Tests
 		}
 
 		[Fact]
+		public void ReportSwingModeAndReportBarcodeTypeAskTheirOwnQuestions()
+		{
+			using (Reader r = new Reader())
+			{
+				r.StandIn.Kept["6"] = "3";
+				r.StandIn.Kept["8"] = "NTB212345678";
+				r.Swing.ReportSwingMode();
+				r.Raised("Parameter SwingMode");
+				Assert.Equal(SwingAPI.SwingMode.ENC, r.Swing.GetSwingMode());
+				r.Swing.ReportBarcodeType();
+				r.Raised("Parameter BarcodeType");
+				Assert.Equal(SwingAPI.BarcodeType.B2D, r.Swing.GetBarcodeType());
+			}
+		}
+
+		[Fact]
 		public void TagMemoryIsWrittenReadSelectedAndLocked()
 		{
 			using (Reader r = new Reader())

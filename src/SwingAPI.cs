@@ -1936,7 +1936,6 @@ namespace SwingLibrary
 		{
             this.last_rx_packet = string.Empty;
 
-            this.request_send = true;
             this.response_received = false;
 
             int WaitTime = 0;
@@ -1949,6 +1948,8 @@ namespace SwingLibrary
 
             try { val = int.Parse(version, System.Globalization.NumberStyles.HexNumber); }
             catch { return false; }
+
+            this.request_send = true;
 
             this.SendPacketSync(string.Format("<x v {0:X02}",version));
 
@@ -2011,8 +2012,10 @@ namespace SwingLibrary
                     rxData = this.last_rx_packet;
                     break;
                 }
-                if (WaitTime++ > 1000) return null;
+                if (WaitTime++ > 1000) break;
             }
+
+            this.request_send = false;
 
 
             if (rxData.Contains(">E")) return null;
@@ -2111,8 +2114,10 @@ namespace SwingLibrary
                     rxData = this.last_rx_packet;
                     break;
                 }
-                if (WaitTime++ > 1000) return null;
+                if (WaitTime++ > 1000) break;
             }
+
+            this.request_send = false;
 
             if (rxData.Contains(">E")) return null;
 
@@ -2212,8 +2217,10 @@ namespace SwingLibrary
                     rxData = this.last_rx_packet;
                     break;
                 }
-                if (WaitTime++ > 1000) return null;
+                if (WaitTime++ > 1000) break;
             }
+
+            this.request_send = false;
 
 
             if (rxData.Contains(">E")) return null;
@@ -2242,7 +2249,7 @@ namespace SwingLibrary
 
         /// <summary>
         /// Unlike style, the color mask must already be exactly three characters. Otherwise it
-        /// returns false without sending, but request_send has already been set true by then.
+        /// returns false without sending.
         /// </summary>
         public Boolean SetENC_color(int offset, int length, string mask)
 		{
@@ -2250,12 +2257,13 @@ namespace SwingLibrary
             this.last_rx_packet = string.Empty;
 
 
-            this.request_send = true;
             this.response_received = false;
            
             string rxData = string.Empty;
 
             if (mask.Length != 3) return false;
+
+            this.request_send = true;
 
             this.SendPacketSync(string.Format("<x c {0:D2} {1:D2} {2}", offset, length, mask));
 
@@ -2310,8 +2318,10 @@ namespace SwingLibrary
                     rxData = this.last_rx_packet;
                     break;
                 }
-                if (WaitTime++ > 1000) return null;
+                if (WaitTime++ > 1000) break;
             }
+
+            this.request_send = false;
 
 
             if (rxData.Contains(">E")) return null;
@@ -2401,8 +2411,10 @@ namespace SwingLibrary
                     rxData = this.last_rx_packet;
                     break;
                 }
-                if (WaitTime++ > 1000) return null;
+                if (WaitTime++ > 1000) break;
             }
+
+            this.request_send = false;
 
 
             if (rxData.Contains(">E")) return null;
@@ -2494,8 +2506,10 @@ namespace SwingLibrary
                     rxData = this.last_rx_packet;
                     break;
                 }
-                if (WaitTime++ > 1000) return null;
+                if (WaitTime++ > 1000) break;
             }
+
+            this.request_send = false;
 
             if (rxData.Contains(">E")) return null;
 

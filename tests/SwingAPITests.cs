@@ -310,6 +310,23 @@ namespace SwingLibrary.Tests
 		}
 
 		[Fact]
+		public void EventsStillArriveAfterEncReadsAndRefusedEncSets()
+		{
+			using (Reader r = new Reader())
+			{
+				Assert.Equal("B1", r.Swing.GetENC_version());
+				r.StandIn.Say(">t3000E2001122");
+				r.Raised("Inventory 3000E2001122");
+				Assert.False(r.Swing.SetENC_color(14, 3, "0000"));
+				r.StandIn.Say(">t3000E2003344");
+				r.Raised("Inventory 3000E2003344");
+				Assert.False(r.Swing.SetENC_version("G1"));
+				r.StandIn.Say(">t3000E2005566");
+				r.Raised("Inventory 3000E2005566");
+			}
+		}
+
+		[Fact]
 		public void BatteryStatusAndButtonReportsRaiseTheirEvents()
 		{
 			using (Reader r = new Reader())

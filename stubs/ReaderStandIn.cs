@@ -141,6 +141,7 @@ namespace SwingLibrary.Stubs
 			string[] fields = line.Split(' ');
 			string key = words.Length > 1 ? words[1] : string.Empty;
 			string value = words.Length > 2 ? words[2] : string.Empty;
+			string encKey = "<" + (key == "m" && fields.Length > 2 ? "m " + fields[2] : key);
 
 			if (line.StartsWith("AT"))
 			{
@@ -227,12 +228,12 @@ namespace SwingLibrary.Stubs
 			}
 			else if (words[0] == "<x" && words.Length > 2)
 			{
-				this.kept["<" + (key == "m" ? "m " + fields[2] : key)] = value;
+				this.kept[encKey] = value;
 				answers.Add(">E00000");
 			}
-			else if (words[0] == "<y" && this.kept.ContainsKey("<" + (words.Length > 2 ? key + " " + value : key)))
+			else if (words[0] == "<y" && this.kept.ContainsKey(encKey))
 			{
-				answers.Add("<" + key + " " + this.kept["<" + (words.Length > 2 ? key + " " + value : key)]);
+				answers.Add("<" + key + " " + this.kept[encKey]);
 			}
 			else
 			{

@@ -352,6 +352,10 @@ namespace SwingLibrary
 
                         timer_one_sec.Start();
             	    }
+                    else
+                    {
+                        port.Close();
+                    }
 
                     port.WriteTimeout = 500;
                 }
@@ -1249,10 +1253,10 @@ namespace SwingLibrary
                 }
             }
 
+            this.request_send = false;
+
             string cmd = this.last_rx_packet.Substring(1, 1).ToUpper();
             string msg = this.last_rx_packet.Substring(2).ToUpper().Trim();
-            
-            this.request_send = false;
 
             _ContinuousMode = (ContinuousMode)int.Parse(msg);
 
@@ -1855,6 +1859,10 @@ namespace SwingLibrary
 						else if (msg.Equals("2"))
 						{
 							this._Session = Session.Session2;
+						}
+						else if (msg.Equals("3"))
+						{
+							this._Session = Session.Session3;
 						}
                         NotifyParameter(SwingParameter.Session);
                         break;

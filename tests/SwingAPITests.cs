@@ -72,7 +72,7 @@ namespace SwingLibrary.Tests
 				SwingAPI s = r.Swing;
 				s.SetFlag(SwingAPI.Flag.B);
 				s.setLanguage(2);
-				s.SetSession(2);
+				s.SetSession(3);
 				s.SetWritePower(20);
 				s.SetFlashLock(true);
 				s.SetSerialNumber("NTB212345678");
@@ -88,7 +88,7 @@ namespace SwingLibrary.Tests
 				Reader.Expect("READER1", s.GetDeviceName);
 				Assert.Equal(SwingAPI.Flag.B, s.GetFlag());
 				Assert.Equal(SwingAPI.Language.Japanese, s.GetLanguage());
-				Assert.Equal(SwingAPI.Session.Session2, s.GetSession());
+				Assert.Equal(SwingAPI.Session.Session3, s.GetSession());
 				Assert.Equal(20, s.GetWritePower());
 				Assert.True(s.GetFlashLock());
 				Assert.Equal("NTB212345678", s.GetSerialNumber());
@@ -310,7 +310,7 @@ namespace SwingLibrary.Tests
 		}
 
 		[Fact]
-		public void EventsStillArriveAfterEncReadsAndRefusedEncSets()
+		public void EventsStillArriveAfterEncReadsRefusedEncSetsAndAContinuousTimeout()
 		{
 			using (Reader r = new Reader())
 			{
@@ -323,6 +323,10 @@ namespace SwingLibrary.Tests
 				Assert.False(r.Swing.SetENC_version("G1"));
 				r.StandIn.Say(">t3000E2005566");
 				r.Raised("Inventory 3000E2005566");
+				r.StandIn.Silent = true;
+				Assert.Throws<ArgumentOutOfRangeException>(() => r.Swing.GetContinuousSync());
+				r.StandIn.Say(">t3000E2007788");
+				r.Raised("Inventory 3000E2007788");
 			}
 		}
 

@@ -470,9 +470,8 @@ namespace SwingLibrary
 
                 port.Write(sdata);
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
-                string msg = ex.Message;
                 if (NotifyError != null) NotifyError("전송실패");
                 return false;
             }
@@ -664,7 +663,6 @@ namespace SwingLibrary
                 return false;
             }
 
-            string errMsg = rxData.Substring(2).ToUpper().Trim();
             if (rxData.Contains(">E"))
             {
                 uid = string.Empty;
@@ -1230,7 +1228,7 @@ namespace SwingLibrary
         }
         /// <summary>
         /// Waits up to about 1000 polls for any line, whether or not it answers this request. On a
-        /// timeout last_rx_packet is still empty, so the Substring calls throw. A reply that is not
+        /// timeout last_rx_packet is still empty, so Substring throws. A reply that is not
         /// a number makes int.Parse throw.
         /// </summary>
         public ContinuousMode GetContinuousSync()
@@ -1255,7 +1253,6 @@ namespace SwingLibrary
 
             this.request_send = false;
 
-            string cmd = this.last_rx_packet.Substring(1, 1).ToUpper();
             string msg = this.last_rx_packet.Substring(2).ToUpper().Trim();
 
             _ContinuousMode = (ContinuousMode)int.Parse(msg);
